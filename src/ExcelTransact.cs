@@ -599,15 +599,15 @@ namespace Garravik.MES.Forms
 
             switch (hsCell.CellType)
             {
-                case CellType.NUMERIC:
+                case CellType.Numeric:
                     return hsCell.NumericCellValue.ToString();
                 // Formula cells are read as numbers, so a formula that produces text throws in
                 // NPOI instead of returning the text.
-                case CellType.FORMULA:
+                case CellType.Formula:
                     return hsCell.NumericCellValue.ToString();
-                case CellType.STRING:
+                case CellType.String:
                     return hsCell.StringCellValue;
-                case CellType.BOOLEAN:
+                case CellType.Boolean:
                     return hsCell.BooleanCellValue.ToString();
                 default:
                     return "";
@@ -619,7 +619,7 @@ namespace Garravik.MES.Forms
             if (hsCell == null)
                 return "";
 
-            if (hsCell.CellType != CellType.NUMERIC)
+            if (hsCell.CellType != CellType.Numeric)
                 return "";
             // Only numeric cells count as times. The date/time is turned into a string and parsed
             // again, so it depends on the current culture's date format. The result is "HH:mm",

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using Garravik.MES.Forms;
+using Xunit;
+
+namespace Garravik.MES.Tests
+{
+    public class RequisitionImportTests
+    {
+        [Fact]
+        public void ImportWritesDailyFactAndCartonRows()
+        {
+            using (TestDb db = new TestDb())
+            {
+                string file = TestDb.Requisition(
+                    new object[] { "PO100A", "V001", "P1", 250, 0, 0, 0, 0, 0, 0 },
+                    new object[] { "PO100A", "V001", "P2", 0, 120, 0, 0, 0, 0, 0 });
+
+                new ExcelImport(db.Proxy()).ReadExcelFile(file, db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.False(db.IsRed, db.lblInfo.Text);
+                Assert.StartsWith("周计划订单数据文件更新成功!", db.LastLine);
+                string orderNo = "D" + System.DateTime.Now.ToString("yyyyMMdd") + "0001";
+                Assert.Equal(14, db.Rows("g_ht_buy_day", "order_no", "order_no").FindAll(r => r == orderNo).Count);
+                Assert.Equal(new List<string> { "2026/12/14|11|PO100|250|3", "2026/12/15|12|PO100|120|3" },
+                    db.Rows("g_buy_day", "se_date,part_id,buy_no,qty,carton_qty", "se_date,part_id").FindAll(r => !r.EndsWith("|0|0")));
+                Assert.Equal(14, db.Rows("g_buy_day_fact", "order_no,vendor_id", "part_id").FindAll(r => r == orderNo + "|1").Count);
+                Assert.Equal(new List<string> {
+                        "P1000000000000261214001|100", "P1000000000000261214002|100", "P1000000000000261214003|50",
+                        "P2000000000000261215001|50", "P2000000000000261215002|50", "P2000000000000261215003|20" },
+                    db.Rows("sys_stock", "carton_no,qty", "carton_no"));
+            }
+        }
+    }
+}
