@@ -65,6 +65,7 @@ namespace Garravik.MES.Forms
                 ListBoxItemAdd(lstInfo, "[" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "]:周计划数据读取成功!正在同步更新周计划订单数据，请稍候...");
                 MessageShow(plInfo, lblInfo, "周计划数据读取成功!\r\n正在同步更新周计划订单数据，请稍候...", 1);
                 Application.DoEvents();
+                dgvTest.DataSource = dtDaySchedule;
                 string result = this.DataSaveTransact().Trim();
                 if (string.IsNullOrEmpty(result))
                 {

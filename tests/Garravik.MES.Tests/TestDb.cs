@@ -54,8 +54,13 @@ namespace Garravik.MES.Tests
 
         public void Insert(string table, params object[] values)
         {
+            Execute("INSERT INTO " + table + " VALUES (" + string.Join(",", Array.ConvertAll(values, v => "?")) + ")", values);
+        }
+
+        public void Execute(string sql, params object[] values)
+        {
             using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand("INSERT INTO " + table + " VALUES (" + string.Join(",", Array.ConvertAll(values, v => "?")) + ")", conn))
+            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
             {
                 foreach (object value in values)
                     cmd.Parameters.Add(new SqliteParameter { Value = value });
@@ -77,6 +82,13 @@ namespace Garravik.MES.Tests
         }
 
         public bool IsRed { get { return plInfo.BackColor == System.Drawing.Color.Red; } }
+
+        // Row counts of the tables that an import writes (a dropped table counts -1).
+        public string Written()
+        {
+            return string.Join(",", Array.ConvertAll(new[] { "g_buy_weekly", "g_ht_buy_day", "g_buy_day", "g_buy_day_fact", "sys_stock" },
+                t => Rows("sqlite_master", "name", "name").Contains(t) ? Rows(t, "1", "1").Count : -1));
+        }
 
         public string LastLine { get { return lstInfo.Items[lstInfo.Items.Count - 1].ToString(); } }
 
@@ -147,7 +159,7 @@ namespace Garravik.MES.Tests
             return cell;
         }
 
-        private static string Save(IWorkbook book, string extension)
+        public static string Save(IWorkbook book, string extension)
         {
             string fileName = Path.GetTempFileName() + extension;
             using (FileStream file = new FileStream(fileName, FileMode.Create))

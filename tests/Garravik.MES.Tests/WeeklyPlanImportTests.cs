@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Garravik.MES.Forms;
+using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace Garravik.MES.Tests
@@ -31,6 +32,77 @@ namespace Garravik.MES.Tests
                         "11|P10000000000000000261214001|100", "11|P10000000000000000261214002|100", "11|P10000000000000000261214003|50",
                         "12|P20000000000000000261215001|50", "12|P20000000000000000261215002|50", "12|P20000000000000000261215003|30" },
                     db.Rows("sys_stock", "part_id,carton_no,qty", "carton_no"));
+            }
+        }
+        [Fact]
+        public void ReimportRaisesTheFactWithNewCartonsOrLowersOnlyItsDifference()
+        {
+            using (TestDb db = new TestDb())
+            {
+                ExcelTransact excelTransact = new ExcelTransact(db.Proxy());
+                foreach (int qty in new[] { 250, 420, 300 })
+                    excelTransact.ReadExcelFile(TestDb.WeeklyPlan(new[] { "V001" }, new object[] { "P1", "X1", "PO001", 100, 8, qty, 0, 0, 0, 0, 0, 0 }),
+                        db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.False(db.IsRed, db.lblInfo.Text);
+                Assert.Equal(new List<string> { "420|5|-120" }, db.Rows("g_buy_day_fact", "qty,carton_qty,diff_qty", "1"));
+                Assert.Equal(new List<string> { "001|100", "002|100", "003|50", "004|100", "005|70" },
+                    db.Rows("sys_stock", "substr(carton_no,-3),qty", "carton_no"));
+                Assert.Equal(new List<string> { "001", "002", "003" }, db.Rows("g_buy_weekly", "substr(iss_seq,-3)", "iss_seq"));
+            }
+        }
+
+        [Theory]
+        [InlineData("V999", 100, "X1", "PO001", null, "供应商[V999]信息查询错误")]
+        [InlineData("V001", 120, "X1", "PO001", null, "此零件标准包装[120]与系统配置数据[100]不符")]
+        [InlineData("V001", 100, "Y9", "PO001", null, "此零件所属项目[Y9]信息未配置或与系统不符")]
+        [InlineData("V001", 100, "X1", "PO999", null, "此零件所属采购单号[PO999]信息验证失败")]
+        [InlineData("V001", 100, "X1", "PO001", "sys_stock", "周计划订单数据保存失败!")]
+        public void ErrorIsShownInRedAndNothingIsSaved(string vendorCode, int snp, string project, string poNo, string droppedTable, string message)
+        {
+            using (TestDb db = new TestDb())
+            {
+                if (droppedTable != null)
+                    db.Execute("DROP TABLE " + droppedTable);
+                string file = TestDb.WeeklyPlan(new[] { vendorCode }, new object[] { "P1", project, poNo, snp, 8, 250, 0, 0, 0, 0, 0, 0 });
+
+                new ExcelTransact(db.Proxy()).ReadExcelFile(file, db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.True(db.IsRed);
+                Assert.Contains(message, db.lblInfo.Text);
+                Assert.Equal(droppedTable == null ? "0,0,0,0,0" : "0,0,0,0,-1", db.Written());
+            }
+        }
+
+        [Fact]
+        public void WorkbookWithTooFewSheetsIsRefused()
+        {
+            using (TestDb db = new TestDb())
+            {
+                HSSFWorkbook book = new HSSFWorkbook();
+                for (int i = 0; i < 4; i++)
+                    book.CreateSheet("Sheet" + i);
+
+                new ExcelTransact(db.Proxy()).ReadExcelFile(TestDb.Save(book, ".xls"), db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.True(db.IsRed);
+                Assert.StartsWith("所选取周计划数据[Sheet]数量不足", db.lblInfo.Text);
+            }
+        }
+
+        [Fact]
+        public void VendorNotMarkedForPrintIsSkipped()
+        {
+            using (TestDb db = new TestDb())
+            {
+                db.Insert("sys_vendor", "2", "V002", "供应商二", "", "", "", "", "", "", "", "N", "", "Y");
+                string file = TestDb.WeeklyPlan(new[] { "V002", "V001" }, new object[] { "P1", "X1", "PO001", 100, 8, 250, 0, 0, 0, 0, 0, 0 });
+
+                new ExcelTransact(db.Proxy()).ReadExcelFile(file, db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.False(db.IsRed, db.lblInfo.Text);
+                Assert.Equal(new List<string> { "1" }, db.Rows("g_buy_weekly", "vendor_id", "1"));
+                Assert.Equal(new List<string> { "1|250" }, db.Rows("g_buy_day", "vendor_id,qty", "1"));
             }
         }
     }
