@@ -27,9 +27,7 @@ namespace Garravik.MES.Tests
 
         public TestDb()
         {
-            using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand(File.ReadAllText("schema.sql"), conn))
-                cmd.ExecuteNonQuery();
+            Execute(File.ReadAllText("schema.sql"));
             Insert("sys_emp", "admin", "F1", "Y");
             Insert("sys_vendor", "1", "V001", "供应商一", "", "", "", "", "", "", "", "Y", "", "Y");
             Insert("sys_issuser", "9", "", "张三", "", "", "", "", "", "Y");
@@ -68,7 +66,7 @@ namespace Garravik.MES.Tests
             }
         }
 
-        // Every row of a table as "col=value|col=value", in the given order.
+        // Every row of a table as "value|value", in the given order.
         public List<string> Rows(string table, string columns, string orderBy)
         {
             List<string> rows = new List<string>();
@@ -86,8 +84,9 @@ namespace Garravik.MES.Tests
         // Row counts of the tables that an import writes (a dropped table counts -1).
         public string Written()
         {
+            List<string> tables = Rows("sqlite_master", "name", "name");
             return string.Join(",", Array.ConvertAll(new[] { "g_buy_weekly", "g_ht_buy_day", "g_buy_day", "g_buy_day_fact", "sys_stock" },
-                t => Rows("sqlite_master", "name", "name").Contains(t) ? Rows(t, "1", "1").Count : -1));
+                t => tables.Contains(t) ? Rows(t, "1", "1").Count : -1));
         }
 
         public string LastLine { get { return lstInfo.Items[lstInfo.Items.Count - 1].ToString(); } }
