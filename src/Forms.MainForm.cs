@@ -11,12 +11,12 @@ namespace Garravik.MES.Forms
         private Panel plInfo = new Panel();
         private Label lblInfo = new Label();
         private DataGridView dgvTest = new DataGridView();
-        private ExcelTransact excelTransact;
+        private RemotingProxy remotingProxy;
         private ExcelImport excelImport;
 
         public MainForm(RemotingProxy remotingProxy)
         {
-            excelTransact = new ExcelTransact(remotingProxy);
+            this.remotingProxy = remotingProxy;
             excelImport = new ExcelImport(remotingProxy);
 
             this.Text = "供应商周计划订单导入";
@@ -52,7 +52,13 @@ namespace Garravik.MES.Forms
         {
             string fileFullPath = SelectFile("周计划订单(*.xls)|*.xls");
             if (fileFullPath != "")
-                excelTransact.ReadExcelFile(fileFullPath, lstInfo, plInfo, lblInfo, dgvTest);
+                ImportWeeklyPlan(fileFullPath);
+        }
+
+        //每个文件新建ExcelTransact: 周数及日期按实例只读取一次
+        internal void ImportWeeklyPlan(string fileFullPath)
+        {
+            new ExcelTransact(remotingProxy).ReadExcelFile(fileFullPath, lstInfo, plInfo, lblInfo, dgvTest);
         }
 
         //采购申请单(.xls, .xlsx)

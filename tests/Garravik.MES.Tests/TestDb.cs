@@ -100,6 +100,11 @@ namespace Garravik.MES.Tests
         // A row: part no, project, PO no, SNP, delivery hour, then the quantities of the 7 days.
         public static string WeeklyPlan(string[] vendorCodes, params object[][] rows)
         {
+            return WeeklyPlan(Monday, vendorCodes, rows);
+        }
+
+        public static string WeeklyPlan(DateTime monday, string[] vendorCodes, params object[][] rows)
+        {
             HSSFWorkbook book = new HSSFWorkbook();
             for (int i = 0; i < vendorCodes.Length + 8; i++)
                 book.CreateSheet("Sheet" + i);
@@ -108,12 +113,12 @@ namespace Garravik.MES.Tests
                 ISheet sheet = book.GetSheetAt(5 + v);
                 for (int d = 0; d < 7; d++)
                 {
-                    SetCell(sheet, 15, 7 + d, 51);
-                    SetCell(sheet, 16, 7 + d, Monday.AddDays(d).ToOADate());
+                    SetCell(sheet, 15, 7 + d, 51 + (monday - Monday).Days / 7);
+                    SetCell(sheet, 16, 7 + d, monday.AddDays(d).ToOADate());
                 }
                 SetCell(sheet, 5, 0, "供应商代码:" + vendorCodes[v]);
                 SetCell(sheet, 7, 0, "采购单号:PO001");
-                SetCell(sheet, 5, 10, Monday.ToOADate());
+                SetCell(sheet, 5, 10, monday.ToOADate());
                 SetCell(sheet, 7, 6, "下单员：张三");
                 for (int r = 0; r < rows.Length; r++)
                 {

@@ -52,6 +52,22 @@ namespace Garravik.MES.Tests
             }
         }
 
+        [Fact]
+        public void WindowImportsEachWeeklyPlanOnItsOwnDates()
+        {
+            using (TestDb db = new TestDb())
+            {
+                string firstWeek = TestDb.WeeklyPlan(new[] { "V001" }, new object[] { "P1", "X1", "PO001", 100, 8, 420, 0, 0, 0, 0, 0, 0 });
+                string nextWeek = TestDb.WeeklyPlan(TestDb.Monday.AddDays(7), new[] { "V001" }, new object[] { "P1", "X1", "PO001", 100, 8, 10, 0, 0, 0, 0, 0, 0 });
+                MainForm mainForm = new MainForm(db.Proxy());
+                foreach (string file in new[] { firstWeek, nextWeek, firstWeek })
+                    mainForm.ImportWeeklyPlan(file);
+
+                Assert.Equal(new List<string> { "2026/12/14|420", "2026/12/21|10" }, db.Rows("g_buy_day", "se_date,qty", "se_date"));
+                Assert.Equal(new List<string> { "2026/12/14|420|0", "2026/12/21|10|10" }, db.Rows("g_buy_day_fact", "se_date,qty,diff_qty", "se_date"));
+            }
+        }
+
         [Theory]
         [InlineData("V999", 100, "X1", "PO001", null, "供应商[V999]信息查询错误")]
         [InlineData("V001", 120, "X1", "PO001", null, "此零件标准包装[120]与系统配置数据[100]不符")]
