@@ -47,29 +47,27 @@ namespace Garravik.MES.Forms
         public void ReadExcelFile(string fileFullPath, ListBox lstInfo, Panel plInfo, Label lblInfo, DataGridView dgvTest)
         {
             string errorMsg = "";
+            this.isReadWeekDate = false;   //每个文件按其Sheet5读取周数及日期
 
             ListBoxItemAdd(lstInfo, "周计划订单数据文件已打开!文件路径:" + fileFullPath);
             MessageShow(plInfo, lblInfo, "周计划订单数据文件读取中,请稍候...", 1);
             System.Windows.Forms.Application.DoEvents();
 
-            FileStream file = new FileStream(fileFullPath, FileMode.Open, FileAccess.Read);
-            HSSFWorkbook hsWorkbook = new HSSFWorkbook(file);
-            file.Close();
+            HSSFWorkbook hsWorkbook;
+            using (FileStream file = new FileStream(fileFullPath, FileMode.Open, FileAccess.Read))
+                hsWorkbook = new HSSFWorkbook(file);
 
             int iSheetCount = hsWorkbook.Workbook.NumSheets;
-            // This only guarantees that sheet index 5 can be read by ReadWeekDate. With 5 to 8
+            // This only guarantees that sheet index 5 can be read by ReadWeekDate. With 6 to 8
             // sheets, the vendor-sheet loops do nothing, and ReadDaySchedule then reports that no
             // data was read.
-            if (iSheetCount < ISTARTSHEETINDEX)
+            if (iSheetCount <= ISTARTSHEETINDEX)
             {
                 ListBoxItemAdd(lstInfo, "[" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "]:所选取周计划数据[Sheet]数量不足，请确认采购单格式!");
                 MessageShow(plInfo, lblInfo, "所选取周计划数据[Sheet]数量不足，请确认采购单格式!\r\n" + fileFullPath, 0);
             }
             else
             {
-                // The week dates are read only once for each ExcelTransact instance. Later files
-                // reuse the dates from the first file's sheet 5, even if they cover a different
-                // week.
                 if (this.isReadWeekDate == false)
                 {
                     errorMsg = this.ReadWeekDate(hsWorkbook);
@@ -182,11 +180,12 @@ namespace Garravik.MES.Forms
                 // before being used.
                 string chNo = dtWeekSchedule.Rows[0][1].ToString();
 
-                // Data rows run from row 19 (index 18) until a row whose first cell reads "备注" or
-                // whose delivery-time cell (column 6) is empty. GetRow returns null past the last
-                // physical row, so a sheet ending without either marker throws.
+                // Data rows run from row 19 (index 18) until a row whose first cell reads "备注",
+                // whose delivery-time cell (column 6) is empty, or that does not exist.
                 for (int iRowIndex = ISTARTROWINDEX; iRowIndex < 65535; iRowIndex++)
                 {
+                    if (hsSheet.GetRow(iRowIndex) == null)
+                        break;
                     HSSFCell hsCell = (HSSFCell)(hsSheet.GetRow(iRowIndex)).GetCell(0);
                     string strElNo = GetCellValue(hsCell).Trim();   //零件号
                     if(strElNo=="备注")
@@ -222,13 +221,11 @@ namespace Garravik.MES.Forms
                                 strPartSnp = GetCellValue(hsCell);
 
                                 hsCell = (HSSFCell)(hsSheet.GetRow(iDefPartIndex)).GetCell(2);   //项目信息
-                                // Unlike the current-row read, the inherited project is not
-                                // upper-cased or stripped of spaces, so QueryItemId may not match
-                                // it.
-                                strProjectNo = GetCellValue(hsCell);
+                                // Cleaned as the current-row read is, so QueryItemId matches it.
+                                strProjectNo = GetCellValue(hsCell).ToUpper().Replace(" ","");
 
                                 hsCell = (HSSFCell)(hsSheet.GetRow(iDefPartIndex)).GetCell(3);   //零件所属采购单号
-                                chNo = GetCellValue(hsCell);
+                                chNo = GetCellValue(hsCell).ToUpper().Trim();
                                 break;
                             }
                         }
@@ -601,9 +598,10 @@ namespace Garravik.MES.Forms
             {
                 case CellType.Numeric:
                     return hsCell.NumericCellValue.ToString();
-                // Formula cells are read as numbers, so a formula that produces text throws in
-                // NPOI instead of returning the text.
+                // A formula cell gives its cached result: text as text, otherwise as a number.
                 case CellType.Formula:
+                    if (hsCell.CachedFormulaResultType == CellType.String)
+                        return hsCell.StringCellValue;
                     return hsCell.NumericCellValue.ToString();
                 case CellType.String:
                     return hsCell.StringCellValue;
@@ -734,12 +732,14 @@ namespace Garravik.MES.Forms
         //字符串是否为数字
         public bool IsNumeric(string src)
         {
-            // Digits are accepted with an optional leading "-". A lone "-" becomes empty after
-            // stripping and passes as numeric, and decimals such as "100.5" fail.
+            // Digits are accepted with an optional leading "-". A lone "-" is not a number, and
+            // decimals such as "100.5" fail.
             if (src == "")
                 return false;
             if (src.Substring(0, 1) == "-")
                 src = src.Substring(1);
+            if (src == "")
+                return false;
             Regex reg = new Regex("[0-9]");
             int index = 0;
             while (index < src.Length)
@@ -828,9 +828,9 @@ namespace Garravik.MES.Forms
             }
             catch (Exception ex)
             {
-                // If setting the colour or text keeps failing, this recursive call repeats the
-                // failure and can overflow the stack.
-                MessageShow(plInfo, lblInfo, ex.Message.ToString(), 0);
+                // The failure is shown in red once; if showing it fails the same way, it stops.
+                if (msg != ex.Message)
+                    MessageShow(plInfo, lblInfo, ex.Message.ToString(), 0);
             }
         }
 
@@ -1040,6 +1040,7 @@ namespace Garravik.MES.Forms
                 // is stamped on every row written by this run.
                 strSequence = strDate.Replace("/", "") + "-" + strSequence;
 
+                List<string> listVendor = new List<string>();   //已转换的供应商
                 foreach (DataRow drWeek in dtWeekSchedule.Rows)
                 {
                     // Each weekly header gets its own GUID from NEWID(). All of its daily, fact
@@ -1055,14 +1056,15 @@ namespace Garravik.MES.Forms
                     string strWaNo = drWeek["wa_no"].ToString();
                     string strSuNo = drWeek["su_no"].ToString();
                     string strVendorCode = drWeek["vendor_id"].ToString();
-                    // Daily rows are matched to a header by vendor_id. If two sheets carry the
-                    // same vendor, each header picks up all of that vendor's daily rows. Quotes
-                    // are doubled so the vendor id cannot break the Select filter.
+                    // Daily rows are matched to a header by vendor_id, so all of a vendor's daily
+                    // rows go under its first header. Quotes are doubled so the vendor id cannot
+                    // break the Select filter.
                     DataRow[] drData = dtDaySchedule.Select("vendor_id='" + strVendorCode.Replace("'", "''") + "'");
-                    // A sheet that produced no daily rows (is_print not "Y", or no quantities)
-                    // gets no g_buy_weekly header.
-                    if (drData.Length < 1)
+                    // A sheet that produced no daily rows (is_print not "Y", or no quantities), or
+                    // whose vendor already has its header, gets no g_buy_weekly header.
+                    if (drData.Length < 1 || listVendor.Contains(strVendorCode))
                         continue;
+                    listVendor.Add(strVendorCode);
                     List<string> listSql = new List<string>();          //组装Sql集合
                     List<Hashtable> listHash = new List<Hashtable>();   //组装参数集合(与Sql顺序一致)
                     sql.Remove(0,sql.Length);
@@ -1257,18 +1259,16 @@ namespace Garravik.MES.Forms
                             if (iNewQty > 0) //修改部件总量及卡板数(iDayNew>=iDayFact)否则只计算差异数;考虑订单取消后再次上传数据需要计算差异数
                             {
                                 sql.Remove(0, sql.Length);
-                                // This UPDATE does not filter on vendor_id, although the SELECT
-                                // above did. Every vendor's fact row for the same type, date and
-                                // part gets these values.
                                 sql.Append("UPDATE g_buy_day_fact SET qty=@qty,carton_qty=@carton_qty,diff_qty=@diff_qty ");
-                                sql.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id ");
-                                param = new Hashtable(6);
+                                sql.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id AND vendor_id=@vendor_id ");
+                                param = new Hashtable(7);
                                 param.Add("@qty", drBuy["qty"].ToString());
                                 param.Add("@carton_qty", drBuy["carton_qty"].ToString());
                                 param.Add("@diff_qty", iNewQty.ToString());
                                 param.Add("@type_id", drBuy["type_id"].ToString());
                                 param.Add("@se_date", drBuy["se_date"].ToString());
                                 param.Add("@part_id", drBuy["part_id"].ToString());
+                                param.Add("@vendor_id", strVendorCode);
                                 listSql.Add(sql.ToString());
                                 listHash.Add(param);
                                 //卡板数计算
@@ -1279,12 +1279,13 @@ namespace Garravik.MES.Forms
                             {
                                 sql.Remove(0, sql.Length);
                                 sql.Append("UPDATE g_buy_day_fact SET diff_qty=@diff_qty ");
-                                sql.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id ");
-                                param = new Hashtable(4);
+                                sql.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id AND vendor_id=@vendor_id ");
+                                param = new Hashtable(5);
                                 param.Add("@diff_qty", iNewQty.ToString());
                                 param.Add("@type_id", drBuy["type_id"].ToString());
                                 param.Add("@se_date", drBuy["se_date"].ToString());
                                 param.Add("@part_id", drBuy["part_id"].ToString());
+                                param.Add("@vendor_id", strVendorCode);
                                 listSql.Add(sql.ToString());
                                 listHash.Add(param);
                             }

@@ -143,15 +143,14 @@ namespace Garravik.MES.Forms
                 #region 查找当前sheet中出现"采购主生产计划周要货单"的位置
                 // Searches the first 99 cells of column A for text starting with "采购". Data begins
                 // on the next row after that title. If the title is not found, the default of 21
-                // is kept. Substring(0, 2) throws on a one-character cell, which ends the read in
-                // the catch block.
+                // is kept. A one-character cell is padded so that it can be compared.
                 int isearchCount = 1;
                 while (isearchCount < 100)
                 {
                     range = sheet.get_Range("A" + isearchCount.ToString(), missing);
                     if (range.Text.ToString().Trim() != "")
                     {
-                        string sheetName = range.Text.ToString().Trim().Substring(0, 2);
+                        string sheetName = range.Text.ToString().Trim().PadRight(2).Substring(0, 2);
                         if (sheetName == "采购")
                         {
                             // The header row holding the day dates is taken to be this title row,
@@ -517,9 +516,10 @@ namespace Garravik.MES.Forms
             }
             catch (Exception ex)
             {
-                // An exception is shown in red through a recursive call. If that also throws, the
-                // recursion does not stop.
-                MessageShow(plInfo, lblInfo, ex.Message.ToString(), 0);
+                // An exception is shown in red through a recursive call. If that fails the same
+                // way, it stops.
+                if (msg != ex.Message)
+                    MessageShow(plInfo, lblInfo, ex.Message.ToString(), 0);
             }
         }
         public void FillComboBox(DataTable dt, ComboBox cmb)
@@ -872,15 +872,16 @@ namespace Garravik.MES.Forms
                             {
                                 sb.Remove(0, sb.Length);
                                 sb.Append("UPDATE g_buy_day_fact SET qty=@qty,carton_qty=@carton_qty,diff_qty=@diff_qty ");
-                                sb.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id ");
+                                sb.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id AND vendor_id=@vendor_id ");
 
-                                ht = new Hashtable(6);
+                                ht = new Hashtable(7);
                                 ht.Add("@qty", dr["qty"].ToString());
                                 ht.Add("@carton_qty", dr["carton_qty"].ToString());
                                 ht.Add("@diff_qty", remainderQty.ToString());
                                 ht.Add("@type_id", dr["type_id"].ToString());
                                 ht.Add("@se_date", dr["se_date"].ToString());
                                 ht.Add("@part_id", dr["part_id"].ToString());
+                                ht.Add("@vendor_id", drTemp.ToString().Split(_splitFlag)[1]);
 
                                 sqlList.Add(sb.ToString());
                                 htList.Add(ht);
@@ -892,13 +893,14 @@ namespace Garravik.MES.Forms
                             {
                                 sb.Remove(0, sb.Length);
                                 sb.Append("UPDATE g_buy_day_fact SET diff_qty=@diff_qty ");
-                                sb.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id ");
+                                sb.Append(" WHERE type_id=@type_id AND se_date=@se_date AND part_id=@part_id AND vendor_id=@vendor_id ");
 
-                                ht = new Hashtable(4);
+                                ht = new Hashtable(5);
                                 ht.Add("@diff_qty", remainderQty.ToString());
                                 ht.Add("@type_id", dr["type_id"].ToString());
                                 ht.Add("@se_date", dr["se_date"].ToString());
                                 ht.Add("@part_id", dr["part_id"].ToString());
+                                ht.Add("@vendor_id", drTemp.ToString().Split(_splitFlag)[1]);
 
                                 sqlList.Add(sb.ToString());
                                 htList.Add(ht);

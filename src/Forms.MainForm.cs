@@ -55,7 +55,7 @@ namespace Garravik.MES.Forms
                 ImportWeeklyPlan(fileFullPath);
         }
 
-        //每个文件新建ExcelTransact: 周数及日期按实例只读取一次
+        //每个文件新建ExcelTransact
         internal void ImportWeeklyPlan(string fileFullPath)
         {
             new ExcelTransact(remotingProxy).ReadExcelFile(fileFullPath, lstInfo, plInfo, lblInfo, dgvTest);

@@ -50,6 +50,25 @@ namespace Garravik.MES.Tests
             }
         }
 
+        [Fact]
+        public void ReimportChangesOnlyTheFactOfItsOwnVendor()
+        {
+            using (TestDb db = new TestDb())
+            {
+                db.Insert("sys_vendor", "2", "V002", "供应商二", "", "", "", "", "", "", "", "Y", "", "Y");
+                ExcelImport excelImport = new ExcelImport(db.Proxy());
+                excelImport.ReadExcelFile(TestDb.Requisition(new object[] { "PO100A", "V001", "P1", 250, 0, 0, 0, 0, 0, 0 },
+                    new object[] { "PO100A", "V002", "P1", 250, 0, 0, 0, 0, 0, 0 }), db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+                foreach (int qty in new[] { 420, 300 })
+                    excelImport.ReadExcelFile(TestDb.Requisition(new object[] { "PO100A", "V001", "P1", qty, 0, 0, 0, 0, 0, 0 }),
+                        db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.False(db.IsRed, db.lblInfo.Text);
+                Assert.Equal(new List<string> { "1|420|-120", "2|250|250" },
+                    db.Rows("g_buy_day_fact", "vendor_id,qty,diff_qty", "vendor_id").FindAll(r => !r.EndsWith("|0|0")));
+            }
+        }
+
         [Theory]
         [InlineData("V999", "P1", "第4行供应商：V999不存在")]
         [InlineData("V001", "P9", "第4行零件号：P9不存在")]

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Garravik.MES.Forms;
 using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using Xunit;
 
 namespace Garravik.MES.Tests
@@ -53,6 +56,57 @@ namespace Garravik.MES.Tests
         }
 
         [Fact]
+        public void ReimportChangesOnlyTheFactOfItsOwnVendor()
+        {
+            using (TestDb db = new TestDb())
+            {
+                db.Insert("sys_vendor", "2", "V002", "供应商二", "", "", "", "", "", "", "", "Y", "", "Y");
+                ExcelTransact excelTransact = new ExcelTransact(db.Proxy());
+                foreach (int qty in new[] { 250, 420, 300 })
+                    excelTransact.ReadExcelFile(TestDb.WeeklyPlan(qty == 250 ? new[] { "V001", "V002" } : new[] { "V001" },
+                        new object[] { "P1", "X1", "PO001", 100, 8, qty, 0, 0, 0, 0, 0, 0 }), db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.False(db.IsRed, db.lblInfo.Text);
+                Assert.Equal(new List<string> { "1|420|-120", "2|250|250" }, db.Rows("g_buy_day_fact", "vendor_id,qty,diff_qty", "vendor_id"));
+            }
+        }
+
+        [Fact]
+        public void OneImporterReadsTheWeekDatesOfEachFile()
+        {
+            using (TestDb db = new TestDb())
+            {
+                ExcelTransact excelTransact = new ExcelTransact(db.Proxy());
+                foreach (DateTime monday in new[] { TestDb.Monday, TestDb.Monday.AddDays(7) })
+                    excelTransact.ReadExcelFile(TestDb.WeeklyPlan(monday, new[] { "V001" }, new object[] { "P1", "X1", "PO001", 100, 8, 10, 0, 0, 0, 0, 0, 0 }),
+                        db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.Equal(new List<string> { "2026/12/14|10", "2026/12/21|10" }, db.Rows("g_buy_day", "se_date,qty", "se_date"));
+            }
+        }
+
+        [Fact]
+        public void SheetEndingAtItsLastDataRowWithATextFormulaIsImported()
+        {
+            using (TestDb db = new TestDb())
+            {
+                HSSFWorkbook book;
+                using (FileStream file = File.OpenRead(TestDb.WeeklyPlan(new[] { "V001" }, new object[] { "P1", "X1", "PO001", 100, 8, 250, 0, 0, 0, 0, 0, 0 })))
+                    book = new HSSFWorkbook(file);
+                ISheet sheet = book.GetSheetAt(5);
+                sheet.RemoveRow(sheet.GetRow(19));
+                ICell partNo = sheet.GetRow(18).GetCell(0);
+                partNo.SetCellFormula("\"P\"&1");
+                book.GetCreationHelper().CreateFormulaEvaluator().EvaluateFormulaCell(partNo);
+
+                new ExcelTransact(db.Proxy()).ReadExcelFile(TestDb.Save(book, ".xls"), db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
+
+                Assert.False(db.IsRed, db.lblInfo.Text);
+                Assert.Equal(new List<string> { "11|250" }, db.Rows("g_buy_day", "part_id,qty", "1"));
+            }
+        }
+
+        [Fact]
         public void WindowImportsEachWeeklyPlanOnItsOwnDates()
         {
             using (TestDb db = new TestDb())
@@ -69,18 +123,19 @@ namespace Garravik.MES.Tests
         }
 
         [Theory]
-        [InlineData("V999", 100, "X1", "PO001", null, "供应商[V999]信息查询错误")]
-        [InlineData("V001", 120, "X1", "PO001", null, "此零件标准包装[120]与系统配置数据[100]不符")]
-        [InlineData("V001", 100, "Y9", "PO001", null, "此零件所属项目[Y9]信息未配置或与系统不符")]
-        [InlineData("V001", 100, "X1", "PO999", null, "此零件所属采购单号[PO999]信息验证失败")]
-        [InlineData("V001", 100, "X1", "PO001", "sys_stock", "周计划订单数据保存失败!")]
-        public void ErrorIsShownInRedAndNothingIsSaved(string vendorCode, int snp, string project, string poNo, string droppedTable, string message)
+        [InlineData("V999", 100, "X1", "PO001", 250, null, "供应商[V999]信息查询错误")]
+        [InlineData("V001", 120, "X1", "PO001", 250, null, "此零件标准包装[120]与系统配置数据[100]不符")]
+        [InlineData("V001", 100, "Y9", "PO001", 250, null, "此零件所属项目[Y9]信息未配置或与系统不符")]
+        [InlineData("V001", 100, "X1", "PO999", 250, null, "此零件所属采购单号[PO999]信息验证失败")]
+        [InlineData("V001", 100, "X1", "PO001", "-", null, "第[19]行，第[8]列，数据格式错误!")]
+        [InlineData("V001", 100, "X1", "PO001", 250, "sys_stock", "周计划订单数据保存失败!")]
+        public void ErrorIsShownInRedAndNothingIsSaved(string vendorCode, int snp, string project, string poNo, object qty, string droppedTable, string message)
         {
             using (TestDb db = new TestDb())
             {
                 if (droppedTable != null)
                     db.Execute("DROP TABLE " + droppedTable);
-                string file = TestDb.WeeklyPlan(new[] { vendorCode }, new object[] { "P1", project, poNo, snp, 8, 250, 0, 0, 0, 0, 0, 0 });
+                string file = TestDb.WeeklyPlan(new[] { vendorCode }, new object[] { "P1", project, poNo, snp, 8, qty, 0, 0, 0, 0, 0, 0 });
 
                 new ExcelTransact(db.Proxy()).ReadExcelFile(file, db.lstInfo, db.plInfo, db.lblInfo, db.dgvTest);
 
