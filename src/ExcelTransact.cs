@@ -358,7 +358,7 @@ namespace Garravik.MES.Forms
                 }
                 catch
                 {
-                    return "订单数据所属周数读取错误，请确认订单格式!\r\nSheet Name:[" + hsSheet.SheetName + "]"; ;
+                    return "订单数据所属周数读取错误，请确认订单格式!\r\nSheet Name:[" + hsSheet.SheetName + "]";
                 }
                 // Single-digit weeks are padded to two digits, e.g. "5" becomes "05", so "WR" +
                 // year + week always has the same length. A numeric cell read as text like "5.0"
@@ -426,8 +426,6 @@ namespace Garravik.MES.Forms
                 c_su_tel,c_su_fax,c_su_mtel,c_su_addr,c_su_mile,c_se_date,c_se_addr,c_se_contact,c_se_tel,c_se_mtel,c_se_fax,
                 c_se_mile,c_wa_no,c_se_week,c_rtd_sure,c_is_print,c_su_pwd,c_vendor_id,c_iss_id});
 
-            // This sheet object is never used by the loop.
-            HSSFSheet hsSheetB = new HSSFSheet(hsWorkbook);
             for (int iSheetIndex = ISTARTSHEETINDEX; iSheetIndex < iSheetCount - IENDSHEETCOUNT; iSheetIndex++)
             {
                 HSSFSheet hsSheet = (HSSFSheet)hsWorkbook.GetSheetAt(iSheetIndex);
