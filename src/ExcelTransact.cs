@@ -172,7 +172,7 @@ namespace Garravik.MES.Forms
                 
                 string suNo = dtWeekSchedule.Rows[iSheetIndex - ISTARTSHEETINDEX]["su_no"].ToString().Trim().ToUpper();
                 string purNo = dtWeekSchedule.Rows[iSheetIndex - ISTARTSHEETINDEX]["se_no"].ToString().Trim().ToUpper();
-                string supplierCode = dtWeekSchedule.Rows[iSheetIndex - ISTARTSHEETINDEX]["vendor_id"].ToString().Trim().ToUpper();
+                string vendorId = dtWeekSchedule.Rows[iSheetIndex - ISTARTSHEETINDEX]["vendor_id"].ToString().Trim().ToUpper();
 
                 HSSFSheet hsSheet = (HSSFSheet)hsWorkbook.GetSheetAt(iSheetIndex);
                 
@@ -305,7 +305,7 @@ namespace Garravik.MES.Forms
                         // DataSaveTransact uses the same format when it builds the fact and stock
                         // order numbers.
                         drNew["day_order"] = "DR" + strBuyDate.Replace("/", "");
-                        drNew["vendor_id"] = supplierCode;
+                        drNew["vendor_id"] = vendorId;
                         drNew["part_id"] = strPartId;
                         drNew["type_id"] = strItemId;
 
@@ -470,8 +470,8 @@ namespace Garravik.MES.Forms
 
             //取得Excel抬头信息存至DataTable中
             //采购仓库(暂时使用用户信息厂区字段)
-            string strFacotoryId = this.GetFactoryId();
-            if (string.IsNullOrEmpty(strFacotoryId))
+            string strFactoryId = this.GetFactoryId();
+            if (string.IsNullOrEmpty(strFactoryId))
             {
                 strsuNo[0] = "登录用户所属厂区信息查询错误!"; 
                 return strsuNo;
@@ -581,7 +581,7 @@ namespace Garravik.MES.Forms
             strsuNo[22] = strIssId;
             // The warehouse slot holds the logged-in user's factory, not a value taken from the
             // sheet. It is saved as factory_id.
-            strsuNo[16] = strFacotoryId;
+            strsuNo[16] = strFactoryId;
             
             return strsuNo;
         }
@@ -1053,16 +1053,16 @@ namespace Garravik.MES.Forms
                     }
                     string strWaNo = drWeek["wa_no"].ToString();
                     string strSuNo = drWeek["su_no"].ToString();
-                    string strVendorCode = drWeek["vendor_id"].ToString();
+                    string strVendorId = drWeek["vendor_id"].ToString();
                     // Daily rows are matched to a header by vendor_id, so all of a vendor's daily
                     // rows go under its first header. Quotes are doubled so the vendor id cannot
                     // break the Select filter.
-                    DataRow[] drData = dtDaySchedule.Select("vendor_id='" + strVendorCode.Replace("'", "''") + "'");
+                    DataRow[] drData = dtDaySchedule.Select("vendor_id='" + strVendorId.Replace("'", "''") + "'");
                     // A sheet that produced no daily rows (is_print not "Y", or no quantities), or
                     // whose vendor already has its header, gets no g_buy_weekly header.
-                    if (drData.Length < 1 || listVendor.Contains(strVendorCode))
+                    if (drData.Length < 1 || listVendor.Contains(strVendorId))
                         continue;
-                    listVendor.Add(strVendorCode);
+                    listVendor.Add(strVendorId);
                     List<string> listSql = new List<string>();          //组装Sql集合
                     List<Hashtable> listHash = new List<Hashtable>();   //组装参数集合(与Sql顺序一致)
                     sql.Remove(0,sql.Length);
@@ -1073,7 +1073,7 @@ namespace Garravik.MES.Forms
                     param.Add("@order_no", strOrderNo);
                     param.Add("@weekly_no", drWeek["se_week"].ToString());
                     param.Add("@buy_no", drWeek["ch_no"].ToString());
-                    param.Add("@vendor_id", strVendorCode);
+                    param.Add("@vendor_id", strVendorId);
                     param.Add("@iss_id", drWeek["iss_id"].ToString());
                     param.Add("@iss_date", drWeek["se_date"].ToString());
                     param.Add("@iss_seq", strSequence);
@@ -1098,7 +1098,7 @@ namespace Garravik.MES.Forms
                         param.Add("@order_no", strOrderNo);
                         param.Add("@type_id", drDay["type_id"].ToString());
                         param.Add("@buy_no", drDay["ch_no"].ToString());
-                        param.Add("@vendor_id", strVendorCode);
+                        param.Add("@vendor_id", strVendorId);
                         param.Add("@se_date", drDay["se_date"].ToString());
                         param.Add("@se_time", drDay["se_time"].ToString());
                         param.Add("@part_id", drDay["part_id"].ToString());
@@ -1123,7 +1123,7 @@ namespace Garravik.MES.Forms
                     sql.Append(" WHERE vendor_id=@vendor_id AND order_no=@order_no AND iss_seq=@iss_seq) AND type_id IN (SELECT DISTINCT ");
                     sql.Append(" type_id FROM g_ht_buy_day WHERE vendor_id=@vendor_id AND order_no=@order_no AND iss_seq=@iss_seq)");
                     param = new Hashtable(3);
-                    param.Add("@vendor_id", strVendorCode);
+                    param.Add("@vendor_id", strVendorId);
                     param.Add("@order_no", strOrderNo);
                     param.Add("@iss_seq", strSequence);
                     listSql.Add(sql.ToString());
@@ -1141,7 +1141,7 @@ namespace Garravik.MES.Forms
                         param.Add("@order_no", strOrderNo);
                         param.Add("@type_id", drDay["type_id"].ToString());
                         param.Add("@buy_no", drDay["ch_no"].ToString());
-                        param.Add("@vendor_id", strVendorCode);
+                        param.Add("@vendor_id", strVendorId);
                         param.Add("@se_date", drDay["se_date"].ToString());
                         param.Add("@se_time", drDay["se_time"].ToString());
                         param.Add("@part_id", drDay["part_id"].ToString());
@@ -1178,7 +1178,7 @@ namespace Garravik.MES.Forms
                     sql.Append(",snp_qty,SUM(carton_qty) AS carton_qty FROM g_buy_day AS a WHERE vendor_id=@vendor_id AND order_no=@order_no ");
                     sql.Append(" AND iss_seq=@iss_seq GROUP BY type_id,se_date,part_id,snp_qty,buy_no ORDER BY type_id,se_date,part_id");
                     param = new Hashtable(3);
-                    param.Add("@vendor_id", strVendorCode);
+                    param.Add("@vendor_id", strVendorId);
                     param.Add("@order_no", strOrderNo);
                     param.Add("@iss_seq", strSequence);
 
@@ -1190,7 +1190,7 @@ namespace Garravik.MES.Forms
 
                     foreach (DataRow drBuy in dtBuy.Rows)
                     {
-                        int iPss = Convert.ToInt32(drBuy["snp_qty"].ToString());
+                        int iSnpQty = Convert.ToInt32(drBuy["snp_qty"].ToString());
                         int iCarton = 0; //当前零件日计划所需卡板数
                         int iCartonMod = 0; //卡板非整卡零件数
                         int iNewQty = 0;
@@ -1204,7 +1204,7 @@ namespace Garravik.MES.Forms
                         param.Add("@type_id", drBuy["type_id"].ToString());
                         param.Add("@se_date", drBuy["se_date"].ToString());
                         param.Add("@part_id", drBuy["part_id"].ToString());
-                        param.Add("@vendor_id", strVendorCode);
+                        param.Add("@vendor_id", strVendorId);
 
                         DataTable dtBuyDay = new DataTable();
 
@@ -1224,7 +1224,7 @@ namespace Garravik.MES.Forms
                             param.Add("@weekly_order_no", strOrderNo);
                             param.Add("@type_id", drBuy["type_id"].ToString());
                             param.Add("@buy_no", drBuy["buy_no"].ToString());
-                            param.Add("@vendor_id", strVendorCode);
+                            param.Add("@vendor_id", strVendorId);
                             param.Add("@se_date", drBuy["se_date"].ToString());
                             param.Add("@part_id", drBuy["part_id"].ToString());
                             param.Add("@lot_no", drBuy["se_date"].ToString().Replace("/", "").Substring(2));
@@ -1240,10 +1240,10 @@ namespace Garravik.MES.Forms
                             listHash.Add(param);
                             iNewQty = Convert.ToInt32(drBuy["qty"].ToString());
                             // Example: 250 parts at SNP 100 gives 3 cartons with a remainder of
-                            // 50. iPss comes from snp_qty, which is at least 1 after
+                            // 50. iSnpQty comes from snp_qty, which is at least 1 after
                             // ReadDaySchedule's checks.
-                            iCarton = (int)Math.Ceiling(Convert.ToDouble(iNewQty) / iPss);
-                            iCartonMod = iNewQty % iPss;
+                            iCarton = (int)Math.Ceiling(Convert.ToDouble(iNewQty) / iSnpQty);
+                            iCartonMod = iNewQty % iSnpQty;
                         }
                         else
                         {
@@ -1266,12 +1266,12 @@ namespace Garravik.MES.Forms
                                 param.Add("@type_id", drBuy["type_id"].ToString());
                                 param.Add("@se_date", drBuy["se_date"].ToString());
                                 param.Add("@part_id", drBuy["part_id"].ToString());
-                                param.Add("@vendor_id", strVendorCode);
+                                param.Add("@vendor_id", strVendorId);
                                 listSql.Add(sql.ToString());
                                 listHash.Add(param);
                                 //卡板数计算
-                                iCarton = (int)Math.Ceiling(Convert.ToDouble(iNewQty) / iPss);
-                                iCartonMod = iNewQty % iPss;
+                                iCarton = (int)Math.Ceiling(Convert.ToDouble(iNewQty) / iSnpQty);
+                                iCartonMod = iNewQty % iSnpQty;
                             }
                             else
                             {
@@ -1283,7 +1283,7 @@ namespace Garravik.MES.Forms
                                 param.Add("@type_id", drBuy["type_id"].ToString());
                                 param.Add("@se_date", drBuy["se_date"].ToString());
                                 param.Add("@part_id", drBuy["part_id"].ToString());
-                                param.Add("@vendor_id", strVendorCode);
+                                param.Add("@vendor_id", strVendorId);
                                 listSql.Add(sql.ToString());
                                 listHash.Add(param);
                             }
@@ -1325,7 +1325,7 @@ namespace Garravik.MES.Forms
                             {
                                 iSeq++;
                                 string strCartonNo = this.GetCartonNo(drBuy["part_no"].ToString(), strLotNo, iSeq);
-                                string strCartonQty = iPss.ToString();
+                                string strCartonQty = iSnpQty.ToString();
                                 // Every carton holds a full SNP except the last one, which holds
                                 // the remainder. Example: 250 parts with SNP 100 gives 3 cartons
                                 // of 100, 100 and 50. When the remainder is 0, the last carton is
@@ -1344,13 +1344,13 @@ namespace Garravik.MES.Forms
                                 param.Add("@weekly_order_no", strOrderNo);
                                 param.Add("@type_id", drBuy["type_id"].ToString());
                                 param.Add("@buy_no", drBuy["buy_no"].ToString());
-                                param.Add("@vendor_id", strVendorCode);
+                                param.Add("@vendor_id", strVendorId);
                                 param.Add("@se_date", drBuy["se_date"].ToString());
                                 param.Add("@part_id", drBuy["part_id"].ToString());
                                 param.Add("@carton_no", strCartonNo);
                                 param.Add("@lot_no", strLotNo);
                                 param.Add("@qty", strCartonQty);
-                                param.Add("@snp_qty", iPss.ToString());
+                                param.Add("@snp_qty", iSnpQty.ToString());
                                 param.Add("@status", "A");
                                 param.Add("@iss_seq", strSequence);
                                 param.Add("@group_no", "");
