@@ -40,7 +40,7 @@ namespace Garravik.MES.Forms
         string[] strArrayWeekValue = null;
         #endregion
 
-        private int ISTARTROWINDEX = 21;
+        private int iStartRowIndex = 21;
 
         public ExcelImport(RemotingProxy remotingProxy)
         {
@@ -144,28 +144,28 @@ namespace Garravik.MES.Forms
                 // Searches the first 99 cells of column A for text starting with "采购". Data begins
                 // on the next row after that title. If the title is not found, the default of 21
                 // is kept. A one-character cell is padded so that it can be compared.
-                int isearchCount = 1;
-                while (isearchCount < 100)
+                int iSearchRow = 1;
+                while (iSearchRow < 100)
                 {
-                    range = sheet.get_Range("A" + isearchCount.ToString(), missing);
+                    range = sheet.get_Range("A" + iSearchRow.ToString(), missing);
                     if (range.Text.ToString().Trim() != "")
                     {
-                        string sheetName = range.Text.ToString().Trim().PadRight(2).Substring(0, 2);
-                        if (sheetName == "采购")
+                        string strTitle = range.Text.ToString().Trim().PadRight(2).Substring(0, 2);
+                        if (strTitle == "采购")
                         {
                             // The header row holding the day dates is taken to be this title row,
-                            // since the dates are read from ISTARTROWINDEX - 1.
-                            ISTARTROWINDEX = isearchCount + 1;
+                            // since the dates are read from iStartRowIndex - 1.
+                            iStartRowIndex = iSearchRow + 1;
                             break;
                         }
                     }
 
-                    isearchCount++;
+                    iSearchRow++;
                 }
                 #endregion
 
-                string strIndex = "";
-                string strColIndex = "";//订单号
+                string strLastChNo = "";
+                string strDayOrder = "";//订单号
 
                 #region 每一天的产品
                 // Columns 6 to 12 (F to L) hold seven day columns. The full row scan is repeated
@@ -175,7 +175,7 @@ namespace Garravik.MES.Forms
                 {
                     // Scanning stops at the first row where column A or column D is empty, so a
                     // blank line inside the data ends that day's rows early.
-                    for (int i = ISTARTROWINDEX; i < 65535; i++)//行
+                    for (int i = iStartRowIndex; i < 65535; i++)//行
                     {
                         range = sheet.get_Range("A" + i.ToString(), missing);
                         if (range.Text.ToString().Trim() == "") break;
@@ -200,14 +200,14 @@ namespace Garravik.MES.Forms
                         strChNo = range.Text.ToString().Trim();
 
                         range = sheet.get_Range(UtilTools.strExlColChr(2).ToString() + i.ToString(), missing);
-                        string strItemNo = range.Text.ToString().Trim();
-                        DataTable ccTableSup = QuerySupplierInfo(strItemNo);
+                        string strSupplierCode = range.Text.ToString().Trim();
+                        DataTable ccTableSup = QuerySupplierInfo(strSupplierCode);
                         // Any supplier or part lookup failure, or a pack size of 0 or less, aborts
                         // the whole read. Rows already collected stay unsaved, and the message
                         // names the sheet row.
                         if (ccTableSup == null || ccTableSup.Rows.Count == 0)
                         {
-                            return "第" + i.ToString() + "行供应商：" + strItemNo + "不存在";
+                            return "第" + i.ToString() + "行供应商：" + strSupplierCode + "不存在";
                         }
 
                         string strVendorId = "0";
@@ -233,10 +233,10 @@ namespace Garravik.MES.Forms
                         string strBoxQty = snp.ToString();
 
                         // The date for column j is read from the header row just above
-                        // ISTARTROWINDEX. An empty header leaves se_date empty, but the row is
+                        // iStartRowIndex. An empty header leaves se_date empty, but the row is
                         // still added.
-                        range = sheet.get_Range(UtilTools.strExlColChr(j).ToString() + (ISTARTROWINDEX - 1).ToString(), missing);
-                        string strWeeksDat = (range.Text.ToString() == "") ? "" : Convert.ToDateTime(range.Text.ToString().Trim()).ToString("yyyy/MM/dd").Replace('-', '/');
+                        range = sheet.get_Range(UtilTools.strExlColChr(j).ToString() + (iStartRowIndex - 1).ToString(), missing);
+                        string strWeekDate = (range.Text.ToString() == "") ? "" : Convert.ToDateTime(range.Text.ToString().Trim()).ToString("yyyy/MM/dd").Replace('-', '/');
 
                         range = sheet.get_Range(UtilTools.strExlColChr(j).ToString() + i.ToString(), missing);
                         // An empty cell counts as quantity 0. A non-integer value makes
@@ -253,8 +253,8 @@ namespace Garravik.MES.Forms
                         // sheet order number changes from the previous row. Consecutive rows with
                         // the same number therefore share one day_order. This comparison runs
                         // before the suffix is trimmed below.
-                        if (strChNo != strIndex) strColIndex = GetOrderNo("sn13", "D");
-                        strIndex = strChNo;
+                        if (strChNo != strLastChNo) strDayOrder = GetOrderNo("sn13", "D");
+                        strLastChNo = strChNo;
 
                         DataRow dr = dtDaySchedule.NewRow();
                         dr["se_no"] = strSeNo;
@@ -264,21 +264,21 @@ namespace Garravik.MES.Forms
                         // character, and columns 10 to 12 drop two. A value shorter than the
                         // suffix makes Substring throw, and the catch block turns that into a
                         // format error.
-                        int iLenth = j.ToString().Length;
-                        if (iLenth == 1)
+                        int iLength = j.ToString().Length;
+                        if (iLength == 1)
                             strChNo = strChNo.Substring(0, strChNo.Length - 1);
                         else
                             strChNo = strChNo.Substring(0, strChNo.Length - 2);
                         dr["ch_no"] = strChNo;
-                        dr["se_date"] = strWeeksDat;
+                        dr["se_date"] = strWeekDate;
                         dr["se_time"] = "";
                         dr["el_no"] = strElNo;
                         dr["carton_qty"] = iOrderCount.ToString();
                         dr["snp_qty"] = strBoxQty;
                         dr["qty"] = strQty;
                         dr["se_project"] = strSeProject;
-                        dr["su_no"] = strItemNo;
-                        dr["day_order"] = strColIndex;
+                        dr["su_no"] = strSupplierCode;
+                        dr["day_order"] = strDayOrder;
                         dr["vendor_id"] = strVendorId;
                         dr["part_id"] = strPartId;
                         dr["type_id"] = strTypeId;
@@ -657,9 +657,9 @@ namespace Garravik.MES.Forms
         }
         public string GetOrderNo()
         {
-            object ojbOrderNo = _remotingProxy.GetScalar("SELECT NEWID() AS OrderNo");
-            if (ojbOrderNo == null) return "";
-            else return ojbOrderNo.ToString();
+            object objOrderNo = _remotingProxy.GetScalar("SELECT NEWID() AS OrderNo");
+            if (objOrderNo == null) return "";
+            else return objOrderNo.ToString();
         }
         public string GetOrderNo(string type, string prefix)
         {
@@ -693,7 +693,7 @@ namespace Garravik.MES.Forms
                 string seNo = dtDaySchedule.Rows[0]["se_no"].ToString();
 
                 // 周计划订单保存Code
-                ArrayList alLotNo = new ArrayList(7);
+                ArrayList alOrderVendor = new ArrayList(7);
 
                 foreach (DataRow drTemp in dtDaySchedule.Rows)
                 {
@@ -719,8 +719,8 @@ namespace Garravik.MES.Forms
                     ht.Add("@enabled", "Y");
                     ht.Add("@user_id", currRemotingProxy.UserID);
                     // 订单编号+供应商
-                    if (!alLotNo.Contains(drTemp["day_order"] + "," + drTemp["vendor_id"]))
-                        alLotNo.Add(drTemp["day_order"] + "," + drTemp["vendor_id"]);
+                    if (!alOrderVendor.Contains(drTemp["day_order"] + "," + drTemp["vendor_id"]))
+                        alOrderVendor.Add(drTemp["day_order"] + "," + drTemp["vendor_id"]);
                     sqlList.Add(sb.ToString());
                     htList.Add(ht);
                 }
@@ -728,7 +728,7 @@ namespace Garravik.MES.Forms
                 // The pair is split on ',' further down. An order number or vendor id containing a
                 // comma would shift the fields.
                 char _splitFlag = ',';
-                foreach (var drTemp in alLotNo)
+                foreach (var drTemp in alOrderVendor)
                 {
                     sb.Remove(0, sb.Length);
                     // For each order and vendor pair, the old g_buy_day rows for the same dates
@@ -781,7 +781,7 @@ namespace Garravik.MES.Forms
                 currRemotingProxy.ExecuteSqlTransaction(sqlList, htList);
 
                 // 补充完整预备信息
-                foreach (var drTemp in alLotNo)
+                foreach (var drTemp in alOrderVendor)
                 {
                     DataTable dtTemp = new DataTable();
                     sb.Remove(0, sb.Length);
@@ -1030,24 +1030,24 @@ namespace Garravik.MES.Forms
             // A value whose string form has no '.' is already whole and is returned unchanged. In
             // that case reserve and carryValue are never read.
             if (needPlace.ToString().IndexOf('.') < 0) return needPlace;
-            string KeqNo = needPlace.ToString().Trim('M');
-            string Astring = KeqNo.Split('.')[0];
-            string Bstring = KeqNo.Split('.')[1];
-            Bstring = string.Format("0.{0}", Bstring);
+            string strNeedPlace = needPlace.ToString().Trim('M');
+            string strInteger = strNeedPlace.Split('.')[0];
+            string strFraction = strNeedPlace.Split('.')[1];
+            strFraction = string.Format("0.{0}", strFraction);
             if (PlaceType == 1)
             {
-                needPlace = decimal.Parse(Astring);
+                needPlace = decimal.Parse(strInteger);
             }
             else if (PlaceType == 2)
             {
                 // Any nonzero fractional part adds one to the integer part, so 2.01 becomes 3
                 // while 2.0 stays 2. A negative value such as -2.5 would become -1, because the
                 // integer part is taken as text.
-                if (decimal.Parse(Bstring) > 0)
+                if (decimal.Parse(strFraction) > 0)
                 {
-                    needPlace = decimal.Parse(Astring) + 1;
+                    needPlace = decimal.Parse(strInteger) + 1;
                 }
-                else { needPlace = decimal.Parse(Astring); }
+                else { needPlace = decimal.Parse(strInteger); }
             }
             return needPlace;
         }
