@@ -171,7 +171,7 @@ namespace Garravik.MES.Forms
                 // Columns 6 to 12 (F to L) hold seven day columns. The full row scan is repeated
                 // for each day, so each part gets one DataRow per day, including days with zero
                 // quantity.
-                for (int j = 6; j <= 12; j++)//日期
+                for (int j = ISTARTDATEINDEX; j <= IENDDATEINDEX; j++)//日期
                 {
                     // Scanning stops at the first row where column A or column D is empty, so a
                     // blank line inside the data ends that day's rows early.
