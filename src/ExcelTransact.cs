@@ -828,7 +828,7 @@ namespace Garravik.MES.Forms
             {
                 // The failure is shown in red once; if showing it fails the same way, it stops.
                 if (msg != ex.Message)
-                    MessageShow(plInfo, lblInfo, ex.Message.ToString(), 0);
+                    MessageShow(plInfo, lblInfo, ex.Message, 0);
             }
         }
 

@@ -180,7 +180,7 @@ namespace Garravik.MES.Forms
                         range = sheet.get_Range("A" + i.ToString(), missing);
                         if (range.Text.ToString().Trim() == "") break;
 
-                        range = sheet.get_Range(UtilTools.strExlColChr(4).ToString() + i.ToString(), missing);
+                        range = sheet.get_Range(UtilTools.strExlColChr(4) + i.ToString(), missing);
                         string strElNo = range.Text.ToString().Trim();
                         if (strElNo == "")
                         {
@@ -194,12 +194,12 @@ namespace Garravik.MES.Forms
                         // stored.
                         if (strDateTime == "")
                         {
-                            return "服务器日期获取错误!\r\n" + "Sheet Name:[" + sheet.Name.ToString() + "]";
+                            return "服务器日期获取错误!\r\n" + "Sheet Name:[" + sheet.Name + "]";
                         }
-                        range = sheet.get_Range(UtilTools.strExlColChr(1).ToString() + i.ToString(), missing);
+                        range = sheet.get_Range(UtilTools.strExlColChr(1) + i.ToString(), missing);
                         strChNo = range.Text.ToString().Trim();
 
-                        range = sheet.get_Range(UtilTools.strExlColChr(2).ToString() + i.ToString(), missing);
+                        range = sheet.get_Range(UtilTools.strExlColChr(2) + i.ToString(), missing);
                         string strSupplierCode = range.Text.ToString().Trim();
                         DataTable ccTableSup = QuerySupplierInfo(strSupplierCode);
                         // Any supplier or part lookup failure, or a pack size of 0 or less, aborts
@@ -216,7 +216,7 @@ namespace Garravik.MES.Forms
                             strVendorId = ccTableSup.Rows[0]["vendor_id"].ToString();
                         }
 
-                        range = sheet.get_Range(UtilTools.strExlColChr(4).ToString() + i.ToString(), missing);
+                        range = sheet.get_Range(UtilTools.strExlColChr(4) + i.ToString(), missing);
 
                         string strPartId = QueryPartId(range.Text.ToString().Trim());
                         if (string.IsNullOrEmpty(strPartId))
@@ -235,10 +235,10 @@ namespace Garravik.MES.Forms
                         // The date for column j is read from the header row just above
                         // iStartRowIndex. An empty header leaves se_date empty, but the row is
                         // still added.
-                        range = sheet.get_Range(UtilTools.strExlColChr(j).ToString() + (iStartRowIndex - 1).ToString(), missing);
+                        range = sheet.get_Range(UtilTools.strExlColChr(j) + (iStartRowIndex - 1).ToString(), missing);
                         string strWeekDate = (range.Text.ToString() == "") ? "" : Convert.ToDateTime(range.Text.ToString().Trim()).ToString("yyyy/MM/dd").Replace('-', '/');
 
-                        range = sheet.get_Range(UtilTools.strExlColChr(j).ToString() + i.ToString(), missing);
+                        range = sheet.get_Range(UtilTools.strExlColChr(j) + i.ToString(), missing);
                         // An empty cell counts as quantity 0. A non-integer value makes
                         // Convert.ToInt32 throw, and the whole read is reported as a format error.
                         string strQty = (range.Text != null && range.Text.ToString() != "") ? range.Text.ToString().Trim() : "0";
@@ -519,7 +519,7 @@ namespace Garravik.MES.Forms
                 // An exception is shown in red through a recursive call. If that fails the same
                 // way, it stops.
                 if (msg != ex.Message)
-                    MessageShow(plInfo, lblInfo, ex.Message.ToString(), 0);
+                    MessageShow(plInfo, lblInfo, ex.Message, 0);
             }
         }
         public void FillComboBox(DataTable dt, ComboBox cmb)
