@@ -320,10 +320,9 @@ namespace Garravik.MES.Forms
             }
 
             //数据排序
-            DataView dvSchedule = new DataView();
             // The rows are sorted by part, date and time, and the table is rebuilt from the sorted
             // view, so DataSaveTransact sees each part's rows together in time order.
-            dvSchedule = dtDaySchedule.Copy().DefaultView;
+            DataView dvSchedule = dtDaySchedule.Copy().DefaultView;
             dvSchedule.Sort = "el_no,se_date,se_time";
             dtDaySchedule.Clear();
             dtDaySchedule = dvSchedule.ToTable();
@@ -430,8 +429,7 @@ namespace Garravik.MES.Forms
             {
                 HSSFSheet hsSheet = (HSSFSheet)hsWorkbook.GetSheetAt(iSheetIndex);
                 
-                string[] strsuNo = null;
-                strsuNo = this.GetSupplierInfo(hsSheet);
+                string[] strsuNo = this.GetSupplierInfo(hsSheet);
                 if(strsuNo[0] != "")
                     return strsuNo[0];
 
@@ -502,8 +500,7 @@ namespace Garravik.MES.Forms
             string strsuSale = "", strsuTel = "", strsuFax = "", strsuMTel = "";
             string strsuAddr = "", strsuMile = "", strSuPrint = "", strSuPwd = "",strVendorId="";
             //供应商信息维护
-            DataTable dtSupplier = new DataTable();
-            dtSupplier = this.QuerySupplierInfo(str5_1);
+            DataTable dtSupplier = this.QuerySupplierInfo(str5_1);
             if (dtSupplier != null && dtSupplier.Rows.Count > 0)
             {
                 strsuSale = dtSupplier.Rows[0]["vendor_sale"].ToString();
@@ -555,8 +552,7 @@ namespace Garravik.MES.Forms
             string strIssAddr = "", strIssName = "", strIssTel = "", strIssMTel = "";
             string strIssFax = "", strIssMile = "",strIssId="";
             //供应商下单员维护
-            DataTable dtIssue = new DataTable();
-            dtIssue = this.QueryOrderInfo(str7_6);
+            DataTable dtIssue = this.QueryOrderInfo(str7_6);
             if (dtIssue != null && dtIssue.Rows.Count > 0)
             {
                 strIssAddr = dtIssue.Rows[0]["iss_addr"].ToString();
@@ -886,8 +882,7 @@ namespace Garravik.MES.Forms
             {
                 sql = "SELECT CONVERT(VARCHAR(10),GETDATE(),108) AS ap_datetime";
             }
-            DataTable dt = null;
-            dt = _remotingProxy.GetDataTable(sql);
+            DataTable dt = _remotingProxy.GetDataTable(sql);
             if (dt == null || dt.Rows.Count < 1)
                 return "";
             else
@@ -1164,7 +1159,6 @@ namespace Garravik.MES.Forms
                     #region  零件数据转换
 
                     //获取每日有变化的日排程表数据
-                    DataTable dtBuy = new DataTable();
                     sql.Remove(0, sql.Length);
                     // Quantities and cartons are summed per type, date, part and SNP over the rows
                     // just inserted into g_buy_day under this order_no and sequence. Several sheet
@@ -1182,7 +1176,7 @@ namespace Garravik.MES.Forms
                     param.Add("@order_no", strOrderNo);
                     param.Add("@iss_seq", strSequence);
 
-                    dtBuy = _remProxy.GetDataTable(sql.ToString(), param);
+                    DataTable dtBuy = _remProxy.GetDataTable(sql.ToString(), param);
                     if (dtBuy == null || dtBuy.Rows.Count < 1)
                         continue;
                     listSql = new List<string>();          //组装Sql集合
@@ -1206,9 +1200,7 @@ namespace Garravik.MES.Forms
                         param.Add("@part_id", drBuy["part_id"].ToString());
                         param.Add("@vendor_id", strVendorId);
 
-                        DataTable dtBuyDay = new DataTable();
-
-                        dtBuyDay = _remProxy.GetDataTable(sql.ToString(), param);
+                        DataTable dtBuyDay = _remProxy.GetDataTable(sql.ToString(), param);
                         if (dtBuyDay == null || dtBuyDay.Rows.Count < 1)   //新部件生成新单据
                         {
                             //计算一次
@@ -1307,8 +1299,7 @@ namespace Garravik.MES.Forms
                             param.Add("@part_id", drBuy["part_id"].ToString());
                             int iSeq = 0;
                             string strLotNo=string.Empty;
-                            DataTable dtStock = new DataTable();
-                            dtStock = _remProxy.GetDataTable(sql.ToString(), param);
+                            DataTable dtStock = _remProxy.GetDataTable(sql.ToString(), param);
                             if (dtStock == null || dtStock.Rows.Count < 1)
                                 strLotNo = drBuy["se_date"].ToString().Replace("/", "").Substring(2);
                             else

@@ -303,8 +303,7 @@ namespace Garravik.MES.Forms
 
                 // Rows are reordered by date and part number before saving. This order decides the
                 // insert order of the g_ht_buy_day and g_buy_day rows.
-                System.Data.DataView dv = new System.Data.DataView();
-                dv = dtDaySchedule.Copy().DefaultView;
+                System.Data.DataView dv = dtDaySchedule.Copy().DefaultView;
                 dv.Sort = "se_date,el_no,se_time";
                 dtDaySchedule.Clear();
                 dtDaySchedule = dv.ToTable();
@@ -579,8 +578,7 @@ namespace Garravik.MES.Forms
             // result. Both come from the database server clock.
             string strSqlDate = "SELECT CONVERT(VARCHAR(10),GETDATE(),111) AS ap_datetime";
             if (flag > 0) { strSqlDate = "SELECT CONVERT(VARCHAR(10),GETDATE(),108) AS ap_datetime"; }
-            DataTable ccDateTable = null;
-            ccDateTable = _remotingProxy.GetDataTable(strSqlDate);
+            DataTable ccDateTable = _remotingProxy.GetDataTable(strSqlDate);
             if (ccDateTable == null || ccDateTable.Rows.Count < 1)
             {
                 return "";
@@ -783,7 +781,6 @@ namespace Garravik.MES.Forms
                 // 补充完整预备信息
                 foreach (var drTemp in alOrderVendor)
                 {
-                    DataTable dtTemp = new DataTable();
                     sb.Remove(0, sb.Length);
                     sb.Append("SELECT order_no,type_id,se_date,part_id,RIGHT(REPLACE(se_date,'/',''),6) AS lot_no,SUM(qty) AS qty,buy_no ");
                     sb.Append(" ,(SELECT TOP 1 part_no FROM sys_part WHERE part_id=a.part_id) AS part_no ");
@@ -796,7 +793,7 @@ namespace Garravik.MES.Forms
                     ht.Add("@order_no", drTemp.ToString().Split(_splitFlag)[0]);
                     ht.Add("@iss_seq", "");
 
-                    dtTemp = currRemotingProxy.GetDataTable(sb.ToString(), ht);
+                    DataTable dtTemp = currRemotingProxy.GetDataTable(sb.ToString(), ht);
                     // Each order and vendor pair builds and runs its own batch of fact and stock
                     // statements.
                     sqlList = new List<string>();
@@ -821,7 +818,6 @@ namespace Garravik.MES.Forms
                         // dtTemp is reused here for the fact lookup. Rows is already enumerating,
                         // and the foreach keeps iterating the earlier table because it holds its
                         // own enumerator.
-                        dtTemp = new DataTable();
                         dtTemp = currRemotingProxy.GetDataTable(sb.ToString(), ht);
                         if (dtTemp == null || dtTemp.Rows.Count < 1)
                         {
