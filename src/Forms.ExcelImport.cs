@@ -54,7 +54,7 @@ namespace Garravik.MES.Forms
             MessageShow(plInfo, lblInfo, "周计划订单数据文件读取中,请稍候...", 1);
             Application.DoEvents();
 
-            string error = ReadDayScheduleNew(fileFullPath);
+            string error = ReadDaySchedule(fileFullPath);
             if (error != "")
             {
                 ListBoxItemAdd(lstInfo, "[" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "]:"+error);
@@ -83,7 +83,7 @@ namespace Garravik.MES.Forms
             }
         }
 
-        public string ReadDayScheduleNew(string strFullName)
+        public string ReadDaySchedule(string strFullName)
         {
             #region 定义处理数据列表
             dtDaySchedule = new DataTable();
